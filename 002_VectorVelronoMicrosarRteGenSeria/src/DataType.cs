@@ -85,10 +85,10 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
 
                 // Invalid values only apply to scalar-like types. Records, arrays, unions and
                 // references leave InvalidValue null and UseInvalidValue false.
-                if ((DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.DTC_RECORD).GetHashCode()) &&
-                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.DTC_ARRAY).GetHashCode()) &&
+                if ((DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicStruct).GetHashCode()) &&
+                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicArray).GetHashCode()) &&
                     (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeAR4Characteristic.DTC_UNION).GetHashCode()) &&
-                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.DTC_REFERENCE).GetHashCode()))
+                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicReference).GetHashCode()))
                 {
                     UseInvalidValue = DataType.UseInvalidValue;
                     InvalidValue = DataType.InvalidValue;

@@ -158,7 +158,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
             /// </summary>
             public ConstantElement(SerializationContext context,  String ConstantName, Interop.DVGenAPILib.IGenConstant c, DataType contextDataType, ApplicationDataType contextApplicationDataType)
             {
-                int DynamicArraySizeProfile = GenDynArraySizeProfile.None.GetHashCode();
+                int DynamicArraySizeProfile = GenDynArraySizeProfile.GenDynArraySizeProfile_Off.GetHashCode();
                 if (contextApplicationDataType != null)
                 {
                     RecordDataType rt = contextDataType as RecordDataType;
@@ -166,11 +166,11 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     // An application string mapped to a two-element record of uint8 plus array is
                     // treated as an InSize dynamic array, even if the application type declares no
                     // size profile.
-                    if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode() &&
+                    if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode() &&
                         rt != null && rt.ElementCount == 2 && rt.RecordElementList[0].DataTypeRef.DataTypeClass == GenDataTypeCharacteristic.DT_UINT8.GetHashCode() &&
-                        rt.RecordElementList[1].DataTypeRef.DataTypeClass ==  GenDataTypeCharacteristic.DT_ARRAY.GetHashCode())
+                        rt.RecordElementList[1].DataTypeRef.DataTypeClass ==  GenDataTypeCharacteristic.GenDataTypeCharacteristicArray.GetHashCode())
                     {
-                        DynamicArraySizeProfile = GenDynArraySizeProfile.InSize.GetHashCode();
+                        DynamicArraySizeProfile = GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode();
                     }
                     // Any failure of the physical-to-internal conversion is turned into a
                     // modelling error; the element then has no value and no children.
@@ -180,7 +180,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     }
                     catch
                     {
-                        context.reportError("Invalid init value.\nThe application data type " + contextApplicationDataType.DataTypeName + " is mapped to " + contextDataType.DataTypeName + ", but is used with init value " + c.Name + " which has the incorrect value '" + c.Value + "'.");
+                        context.reportError("Invalid init value.\nThe application data type " + contextApplicationDataType.DataTypeName + " is mapped to " + contextDataType.DataTypeName + ", but is used with init value " + c.ShortName + " which has the incorrect value '" + c.Value + "'.");
                         return;
                     }
                 }
@@ -208,7 +208,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 }
                 // A union constant takes the layout of the union's first member only, and no
                 // application type is passed down.
-                if(  contextDataType.DataTypeClass == Interop.DVGenAPILibAR4.GenDataTypeCharacteristic.DT_UNION.GetHashCode())
+                if(  contextDataType.DataTypeClass == Interop.DVGenAPILibAR4.GenDataTypeCharacteristic.DTC_UNION.GetHashCode())
                 {
                     ConstantElement ee = new ConstantElement(context, ConstantName, c, ((UnionDataType)contextDataType).UnionElementList[0].DataTypeRef, null);
                     ElementList = ee.ElementList;
@@ -216,13 +216,13 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 {
                     SortedList < int, ConstantElement > cells = new SortedList<int, ConstantElement>();
 
-                    bool isArray = contextDataType.DataTypeClass == GenDataTypeCharacteristic.DT_ARRAY.GetHashCode();
-                    bool isRecord = contextDataType.DataTypeClass == GenDataTypeCharacteristic.DT_RECORD.GetHashCode();
+                    bool isArray = contextDataType.DataTypeClass == GenDataTypeCharacteristic.GenDataTypeCharacteristicArray.GetHashCode();
+                    bool isRecord = contextDataType.DataTypeClass == GenDataTypeCharacteristic.GenDataTypeCharacteristicStruct.GetHashCode();
                     // Static path: taken when there is no application type, no dynamic size
                     // profile, or a static size semantic.
-                    if (contextApplicationDataType == null || DynamicArraySizeProfile == GenDynArraySizeProfile.None.GetHashCode() || contextApplicationDataType.SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_STATIC.GetHashCode())
+                    if (contextApplicationDataType == null || DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_Off.GetHashCode() || contextApplicationDataType.SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_STATIC.GetHashCode())
                     {
-                        if (contextDataType.DataTypeClass != GenDataTypeCharacteristic.DT_STRING.GetHashCode() &&
+                        if (contextDataType.DataTypeClass != GenDataTypeCharacteristic.GenDataTypeCharacteristicString.GetHashCode() &&
                             !isArray && !isRecord &&
                             ConstantValue.Length == 0)
                         {
@@ -308,7 +308,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     else
                     {
                         // Handle string dataType with dynamic array size profile
-                        if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode() && c.ComposElementConstants.Count > 0)
+                        if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode() && c.ComposElementConstants.Count > 0)
                         {
                             // A dynamic string must be implemented as a record whose second
                             // element holds the array of characters.
@@ -328,7 +328,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             return;
                         }
                         // Support with empty string as init value
-                        else if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                        else if (contextApplicationDataType.DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                         {
                             RecordDataType rt = contextDataType as RecordDataType;
                             if (rt == null)
@@ -358,7 +358,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             }
                             else if (contextApplicationDataType.BaseTypeEncoding == GenBaseTypeEncoding.GEN_BASE_TYPE_ENCODING_ISO_8859_15.GetHashCode())
                             {
-                                bytes = Encoding.GetEncoding(28591).GetBytes(c.Value);
+                                bytes = Encoding.GetEncoding(28605).GetBytes(c.Value);
                             }
                             else if (contextApplicationDataType.BaseTypeEncoding == GenBaseTypeEncoding.GEN_BASE_TYPE_ENCODING_ISO_8859_2.GetHashCode())
                             {
@@ -366,7 +366,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             }
                             else if (contextApplicationDataType.BaseTypeEncoding == GenBaseTypeEncoding.GEN_BASE_TYPE_ENCODING_UTF16LE.GetHashCode())
                             {
-                                bytes = Encoding.BigEndianUnicode.GetBytes(c.Value);
+                                bytes = Encoding.Unicode.GetBytes(c.Value);
                             }
                             else
                             {
@@ -416,7 +416,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         DataType contextImplementationDataType = contextApplicationDataType.getDynamicArrayImplementationBaseType(contextDataType);
                         ApplicationDataType contextUnresolvedApplicationDataType = contextApplicationDataType.getDynamicArrayApplicationBaseType();
                         int dimensions = contextApplicationDataType.getDynamicArrayDimensions(contextDataType);
-                        if (DynamicArraySizeProfile == GenDynArraySizeProfile.InSize.GetHashCode())
+                        if (DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode())
                         {
                             ElementList = new ConstantElement[2];
                             ElementList[0] = new ConstantElement(c.ComposElementConstants.Count.ToString());
@@ -424,7 +424,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             ElementList[1].ElementList = createDynamicArrayElementList(context, c.ComposElementConstants, contextImplementationDataType, contextUnresolvedApplicationDataType, dimensions);
                             return;
                         }
-                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.InSizeMax.GetHashCode())
+                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_Flexible.GetHashCode())
                         {
                             ElementList = new ConstantElement[2];
                             ElementList[0] = new ConstantElement(c.ComposElementConstants.Count.ToString());
@@ -432,7 +432,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             ElementList[1].ElementList = createDynamicArrayElementList(context, c.ComposElementConstants, contextImplementationDataType, contextUnresolvedApplicationDataType, dimensions);
                             return;
                         }
-                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.InMinMax.GetHashCode())
+                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear.GetHashCode())
                         {
                             // With InMinMax the first element is a list of sizes, one per
                             // dimension, instead of a single count.
@@ -443,7 +443,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             ElementList[1].ElementList = createDynamicArrayElementList(context, c.ComposElementConstants, contextImplementationDataType, contextUnresolvedApplicationDataType, dimensions);
                             return;
                         }
-                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.InVariable.GetHashCode())
+                        else if (DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular.GetHashCode())
                         {
                             // InVariable uses the fully flexible element layout; the size element
                             // is still the count of top-level values.
@@ -495,12 +495,12 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
             {
                 switch (dt.DataTypeCharacteristic)
                 {
-                    case GenDataTypeCharacteristic.DT_APPL_BOOLEAN: return true;
-                    case GenDataTypeCharacteristic.DT_APPL_ENUM: return true;
-                    case GenDataTypeCharacteristic.DT_APPL_FLOAT: return true;
-                    case GenDataTypeCharacteristic.DT_APPL_STRING: return true;
-                    case GenDataTypeCharacteristic.DT_APPL_ARRAY: return true;
-                    case GenDataTypeCharacteristic.DT_APPL_RECORD: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_BOOLEAN: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_ENUMERATION: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_NUMERICAL: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_STRING: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_ARRAY: return true;
+                    case GenDataTypeCharacteristic.DTC_APP_RECORD: return true;
                     default: return false;
                 }
             }
@@ -568,18 +568,18 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         RecordElementList[i].SetUsed(context, ComponentTypeName, rt.RecordElementList[i].DataTypeRef);
                     }
                 }
-                else if (ArrayBaseDataTypeRef != null || DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                else if (ArrayBaseDataTypeRef != null || DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                 {
                     ApplicationDataType arrayBaseDataTypeRef = null;
                     DataType arrayImplementationBaseDataTypeRef = null;
                     // Static arrays and strings must map to an implementation array; nested types
                     // follow the array base types.
-                    if (SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_STATIC.GetHashCode() || DynamicArraySizeProfile == GenDynArraySizeProfile.None.GetHashCode())
+                    if (SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_STATIC.GetHashCode() || DynamicArraySizeProfile == GenDynArraySizeProfile.GenDynArraySizeProfile_Off.GetHashCode())
                     {
                         ArrayDataType at = dt as ArrayDataType;
                         if (at == null)
                         {
-                            if (DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                            if (DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                             {
                                 context.reportError("Invalid data type mapping.\nString ApplicationDataType " + DataTypeName + " is not mapped to an array implementation type\n");
                             }
@@ -598,12 +598,12 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             }
                         }
                     }
-                    else if (SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_DYNAMIC.GetHashCode() || DynamicArraySizeProfile != GenDynArraySizeProfile.None.GetHashCode())
+                    else if (SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_DYNAMIC.GetHashCode() || DynamicArraySizeProfile != GenDynArraySizeProfile.GenDynArraySizeProfile_Off.GetHashCode())
                     {
                         RecordDataType rt = dt as RecordDataType;
                         if (rt == null)
                         {
-                            if (DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                            if (DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                             {
                                 context.reportError("Invalid data type mapping.\nString ApplicationDataType " + DataTypeName + " with DynamicArraySize profile is not mapped to a record implementation type\n");
                             }
@@ -631,7 +631,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                 int dimensions = 0;
                                 ApplicationDataType bt = this;
                                 // String is a special case in terms of dimensions
-                                if (DataTypeClass == GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                                if (DataTypeClass == GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                                 {
                                     dimensions = 1;
                                 } 
@@ -658,7 +658,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     }
                     // String base types are not recursed into, because a string has no application
                     // base type to map.
-                    if (arrayBaseDataTypeRef != null && DataTypeClass != GenDataTypeCharacteristic.DT_APPL_STRING.GetHashCode())
+                    if (arrayBaseDataTypeRef != null && DataTypeClass != GenDataTypeCharacteristic.DTC_APP_STRING.GetHashCode())
                     {
                         arrayBaseDataTypeRef.SetUsed(context, ComponentTypeName, arrayImplementationBaseDataTypeRef);
                     }

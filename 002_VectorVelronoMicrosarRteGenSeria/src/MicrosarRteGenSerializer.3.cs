@@ -26,7 +26,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 BaseTypeEncoding = ((IGenDataTypeAR4)DataType).BaseTypeEncoding.GetHashCode();
 
                 // Scaling is considered only for an algebraic compu method. SetScalingInformation
-                // receives this flag with the getters.
+                // skips scaling when its first flag is set, so it receives the negated flag.
                 bool useScaling = (((IGenDataTypeAR4)DataType).CompuMethodCategory_AR4 == GenCompuMethodCategory.Algebraic);
 
                 Conversion<GenCompuScaleDirection>.GetDirectionDelegate GetDirection = Conversion<GenCompuScaleDirection>.GetDirection;
@@ -79,16 +79,16 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             GetUpperScalingInfinity = numericDataType.GetScalingUpperInfinity;
                             GetUpperScalingLimitClosed = numericDataType.GetScalingUpperLimitClosed;
 
-                            Conversion<GenCompuScaleDirection>.SetScalingInformation(useScaling, GetDirection, GetScaling, out UseScaling, GetUnit, out Unit, GetFactor, out Factor, GetOffset, out Offset);
+                            Conversion<GenCompuScaleDirection>.SetScalingInformation(!useScaling, GetDirection, GetScaling, out UseScaling, GetUnit, out Unit, GetFactor, out Factor, GetOffset, out Offset);
 
                             // Sorted by short name so the output order is stable. A repeated short
                             // name makes Add throw.
                             SortedList<string, EnumerationElement> elementList = new SortedList<string, EnumerationElement>();
                             // The elements are fetched twice: once for the null check and once to
                             // iterate.
-                            if (numericDataType.GetAllEnumerationElements(GenCompuScaleDirection.GenCSD_PhysToInt ) != null)
+                            if (numericDataType.GetAllEnumerationElements(GenCompuScaleDirection.direction_physical_to_internal ) != null)
                             {
-                                foreach (IGenEnumerationElement enumerationElement in numericDataType.GetAllEnumerationElements(GenCompuScaleDirection.GenCSD_PhysToInt))
+                                foreach (IGenEnumerationElement enumerationElement in numericDataType.GetAllEnumerationElements(GenCompuScaleDirection.direction_physical_to_internal))
                                 {
                                     elementList.Add(enumerationElement.ShortName, new EnumerationElement("", enumerationElement, true));
                                 }
@@ -156,7 +156,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             GetUpperScalingInfinity = booleanDataType.GetScalingUpperInfinity;
                             GetUpperScalingLimitClosed = booleanDataType.GetScalingUpperLimitClosed;
 
-                            Conversion<GenCompuScaleDirection>.SetScalingInformation(useScaling, GetDirection, GetScaling, out UseScaling, GetUnit, out Unit, GetFactor, out Factor, GetOffset, out Offset);
+                            Conversion<GenCompuScaleDirection>.SetScalingInformation(!useScaling, GetDirection, GetScaling, out UseScaling, GetUnit, out Unit, GetFactor, out Factor, GetOffset, out Offset);
 
                             if (booleanDataType.UseInvalidValue && booleanDataType.InvalidValue != null &&
                                 booleanDataType.InvalidValue.Length > 0)
@@ -203,7 +203,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             if (stringDataType.SizeSemantic == GenSizeSemantic.GenSS_NullTerminated)
                             {
                                 SizeSemantic = stringDataType.SizeSemantic.GetHashCode();
-                                DynamicArraySizeProfile = GenDynArraySizeProfile.GenDASP_LeadingSize.GetHashCode();
+                                DynamicArraySizeProfile = GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode();
                             }
                         }
                         break;

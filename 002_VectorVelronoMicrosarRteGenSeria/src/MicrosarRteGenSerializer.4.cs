@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Vector.Velrono.Source.Abstraction;
 using Vector.Velrono.Source.Utilities;
 using Conversion4 = Vector.Velrono.Source.Utilities.Conversion<Interop.DVGenAPILibAR4.GenCompuScaleDirection>;
 using Conversion = Vector.Velrono.Source.Utilities.Conversion<Interop.DVGenAPILib.GenCompuScaleDirection>;
@@ -278,7 +277,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             // The union characteristic exists only in the AR4 enumeration, so it
                             // is checked through the AR4 interface after none of the AR3 cases
                             // matched.
-                            if (((Interop.DVGenAPILibAR4.IGenDataType)DataType).DataTypeCharacteristic.Equals(Interop.DVGenAPILibAR4.GenDataTypeCharacteristic.union))
+                            if (((Interop.DVGenAPILibAR4.IGenDataType)DataType).DataTypeCharacteristic.Equals(Interop.DVGenAPILibAR4.GenDataTypeCharacteristic.DTC_UNION))
                             {
                                 dataType = new UnionDataType(context, ct, componentType, DataType, DataTypeName);
                             }
@@ -300,7 +299,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         foreach (Interop.DVGenAPILib.IGenConstant iGenConstant
                         in DataType.GetReferencingConstants())
                         {
-                            constantsList.Add(Constant.createConstant(context,iGenConstant,dataType));
+                            constantsList.Add(Constant.createConstant(context,iGenConstant,dataType,null));
                         }
                     }
                     dataType.ReferencingConstantsList = constantsList;

@@ -167,7 +167,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear).GetHashCode()) ||
                         profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular).GetHashCode()))
                     {
-                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristic_Builtin)).GetHashCode())
+                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode())
                         {
                             context.reportError("Non-compliant implementation data type.\nNon-Rectangular DynamicArraySizeProfile configured for record datatype "
                                 + this.DataTypeName + " that does not have an integer size indicator as first element\n");
@@ -181,8 +181,8 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     // evaluation.
                     if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear)).GetHashCode())
                     {
-                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristic_Array)).GetHashCode() ||
-                            ((ArrayDataType)this.RecordElementList[0].DataTypeRef).ArrayBaseDataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristic_Builtin)).GetHashCode())
+                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicArray)).GetHashCode() ||
+                            ((ArrayDataType)this.RecordElementList[0].DataTypeRef).ArrayBaseDataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode())
                         {
                             context.reportError("Non-compliant implementation data type.\nRectangular DynamicArraySizeProfile configured for record datatype "
                                 + this.DataTypeName + " that does not use an array of integer size indicators as first element\n");
@@ -252,7 +252,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                         // nested records give 2 dimensions.
                                         RecordDataType rd = this;
                                         while (dimensions != maxdim && rd != null && rd.ElementCount == 2 &&
-                                                rd.RecordElementList[0].DataTypeRef.DataTypeClass == ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristic_Builtin)).GetHashCode()
+                                                rd.RecordElementList[0].DataTypeRef.DataTypeClass == ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode()
                                             && rd.RecordElementList[1].DataTypeRef is ArrayDataType
                                             )
                                         {
@@ -534,7 +534,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         int key;
                         // Value pairs are swapped only for a bidirectional mapping that is being
                         // inverted; otherwise FirstValue stays the key even when inverted.
-                        if (mapping.MappingDirection != (Interop.DVGenAPILibAR4.GenTexttableMappingDirection.GenTexttableMappingDirection_Bidirectional) || !invert)
+                        if (mapping.MappingDirection != (Interop.DVGenAPILibAR4.GenTexttableMappingDirection.GenTexttableMappingDirection_BiDirectional) || !invert)
                         {
                             item = new TextTableValuePair(nativeItem.FirstValue, nativeItem.SecondValue);
                             key = nativeItem.FirstValue;

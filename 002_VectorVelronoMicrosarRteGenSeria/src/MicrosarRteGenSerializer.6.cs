@@ -198,7 +198,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 PortOperationRef = po;
                 // An access point can be both a call point and a return point, so it may sit in
                 // both lists of the shared operation.
-                if (AccessType != ((int)GenRunnableOperationAccessMode.GenAccessModeNone))
+                if (AccessType != ((int)GenRunnableOperationAccessMode.GenRunnableOperationAccessModeNone))
                 {
                     po.ServerCallPointList.Add(this);
                 }
@@ -401,12 +401,12 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     {
                         // Profiles are compared by their integer value; the E2E entry stays null
                         // when the direction has no protection.
-                        if (OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenClientToServerDirection).GetHashCode() != AR4.GenE2EProfile.GenNoE2EProtection.GetHashCode())
+                        if (OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenClientToServerDirection).GetHashCode() != AR4.GenE2EProfile.GenE2EProfile_None.GetHashCode())
                         {
                             E2EProtectionRefCall = new E2EProtection(OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenClientToServerDirection).GetHashCode());
                         }
 
-                        if (OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenServerToClientDirection).GetHashCode() != AR4.GenE2EProfile.GenNoE2EProtection.GetHashCode())
+                        if (OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenServerToClientDirection).GetHashCode() != AR4.GenE2EProfile.GenE2EProfile_None.GetHashCode())
                         {
                             E2EProtectionRefReturn = new E2EProtection(OperationPortAR4.get_E2EProfile(AR4.GenE2ECsDirection.GenServerToClientDirection).GetHashCode());
                         }

@@ -6,8 +6,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using Interop.DVGenAPILib;
-using Interop.DVGenAPILibAR4;
-using static Vector.Velrono.MicrosarRteGenSerializer.MiscExtensions.Util;
+using IGenVariantInfo = Interop.DVGenAPILibAR4.IGenVariantInfo;
 
 namespace Vector.Velrono.MicrosarRteGenSerializer
 {

@@ -98,6 +98,9 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
             // texts stay the same on every host locale.
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");  //This language setting is used to ensure english texts to be used in VelroNo.
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            // The code pages used for string constants are only served on .NET once this provider is
+            // registered.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             IGenServiceAPI serviceapi = obj as IGenServiceAPI;
             SystemInfo sysInfo = null;
             SerializationContext context = new SerializationContext(serviceapi);
@@ -329,7 +332,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             primitiveDataType.UseScaling,
                             primitiveDataType.Factor,
                             primitiveDataType.Offset,
-                            !(primitiveDataType.DataTypeClass == GenDataTypeCharacteristic.CHARACTERISTIC_SCALL.GetHashCode()));
+                            !(primitiveDataType.DataTypeClass == GenDataTypeCharacteristic.GenDataTypeCharacteristicReal.GetHashCode()));
                 }
                 // Runs when there is no primitive type or the primitive type has no scaling, so
                 // the application type's enumeration and scaling apply instead. When both branches
@@ -344,7 +347,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         contextApplicationDataType.UseScaling,
                         contextApplicationDataType.Factor,
                         contextApplicationDataType.Offset,
-                        !(contextDataType.DataTypeClass == GenDataTypeCharacteristic.CHARACTERISTIC_SCALL.GetHashCode()));
+                        !(contextDataType.DataTypeClass == GenDataTypeCharacteristic.GenDataTypeCharacteristicReal.GetHashCode()));
                 }
                 return value;
             }

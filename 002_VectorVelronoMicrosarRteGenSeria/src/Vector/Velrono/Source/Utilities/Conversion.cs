@@ -100,7 +100,7 @@ namespace Vector.Velrono.Source.Utilities
                     {
                         unit = getUnit(direction);
                     }
-                    if (conversionDirection.Value == GenCompuScaleDirection.COMPU_INTERNAL_TO_PHYS)
+                    if (conversionDirection.Value == GenCompuScaleDirection.direction_internal_to_physical)
                     {
                         factor = getFactor(direction);
                         offset = getOffset(direction);
@@ -119,16 +119,16 @@ namespace Vector.Velrono.Source.Utilities
 
         private static GenCompuScaleDirection? GetConversionDirection(GetScalingDelegate getScaling, GetDirectionDelegate getDirection)
         {
-            T compuInternalToPhysDirection = getDirection(GenCompuScaleDirection.COMPU_INTERNAL_TO_PHYS);
-            T compuPhysToInternalDirection = getDirection(GenCompuScaleDirection.COMPU_PHYS_TO_INTERNAL);
+            T compuInternalToPhysDirection = getDirection(GenCompuScaleDirection.direction_internal_to_physical);
+            T compuPhysToInternalDirection = getDirection(GenCompuScaleDirection.direction_physical_to_internal);
             // When both directions carry scaling, internal-to-physical wins.
             if (getScaling(compuInternalToPhysDirection))
             {
-                return GenCompuScaleDirection.COMPU_INTERNAL_TO_PHYS;
+                return GenCompuScaleDirection.direction_internal_to_physical;
             }
             if (getScaling(compuPhysToInternalDirection))
             {
-                return GenCompuScaleDirection.COMPU_PHYS_TO_INTERNAL;
+                return GenCompuScaleDirection.direction_physical_to_internal;
             }
             return null;
         }
@@ -191,8 +191,8 @@ namespace Vector.Velrono.Source.Utilities
         private static string GetInternalOrPhysicalLimit(MicrosarRteGenSerializer.MicrosarRteGenSerializer.IReportError error, GetDirectionDelegate getDirection, GetLimitDelegate getOneLimit, GetInfinityDelegate getInfinity, GetLimitClosedDelegate getLimitClosed,
             bool switchLimits, bool IsUpperLimit, List<EnumerationElement> EnumerationRangeList, bool UseScaling, double Factor, double Offset, bool convertToInteger, out bool limitsSwitched)
         {
-            T physToInternalDirection = getDirection(GenCompuScaleDirection.COMPU_PHYS_TO_INTERNAL);
-            T internalToPhysDirection = getDirection(GenCompuScaleDirection.COMPU_INTERNAL_TO_PHYS);
+            T physToInternalDirection = getDirection(GenCompuScaleDirection.direction_physical_to_internal);
+            T internalToPhysDirection = getDirection(GenCompuScaleDirection.direction_internal_to_physical);
 
             string INTLimit;
             limitsSwitched = false;

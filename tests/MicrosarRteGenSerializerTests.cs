@@ -34,6 +34,7 @@ namespace VectorVelrono.Tests
             Assert.True((bool)json["IsAUTOSAR3Rte"]);
             Assert.Equal("BodyEcu", (string)json["ECUName"]);
             Assert.Equal(new[] { "RTE", "Contract" }, json["GenerationParameters"]["GenerationModes"].Values<string>());
+            Assert.Equal(1, (int)json["PlatformSettings"]["MaxAtomicMemoryAccess"]);
             JToken speed = json["DataTypeTable"]["Speed_T"];
             Assert.Equal("0", (string)speed["LowerLimit"]);
             Assert.Equal("499", (string)speed["UpperLimit"]);
@@ -68,6 +69,22 @@ namespace VectorVelrono.Tests
             JToken element = json.SelectToken("$..DataReadAccessList[0].PortDataElementRef");
             Assert.Equal("uint8_C_TemperatureInit", (string)element["InitValueRef"]["ConstantName"]);
             Assert.Equal("130", (string)element["InitValueRef"]["ConstantValue"]);
+        }
+
+        [Fact]
+        public void InvertedOneWayTextTableIsKeyedByTheSendingPort()
+        {
+            JObject json = Serialize("Models/text-table-mapping.json");
+
+            string sendingType = (string)json["DataTypeTable"]["/I/uint8"]["$id"];
+            JObject[] mappings = json.SelectTokens("Components[0].SignalPorts[*].DataPrototypeMappingTable.*").OfType<JObject>().ToArray();
+            Assert.Equal(2, mappings.Length);
+            foreach (JObject mapping in mappings)
+            {
+                Assert.Equal(sendingType, (string)mapping["DataTypeFirstRef"]["$ref"]);
+                Assert.Equal(new[] { "10", "20" }, mapping["ValuePairList"].Select(p => (string)p["FirstValue"]));
+                Assert.Equal(new[] { "2", "1" }, mapping["ValuePairList"].Select(p => (string)p["SecondValue"]));
+            }
         }
 
         [Fact]

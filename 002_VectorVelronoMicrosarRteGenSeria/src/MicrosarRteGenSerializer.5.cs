@@ -532,9 +532,9 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         Interop.DVGenAPILibAR4.IGenTexttableValuePair nativeItem = (Interop.DVGenAPILibAR4.IGenTexttableValuePair)nativeRes[i];
                         TextTableValuePair item;
                         int key;
-                        // Value pairs are swapped only for a bidirectional mapping that is being
-                        // inverted; otherwise FirstValue stays the key even when inverted.
-                        if (mapping.MappingDirection != (Interop.DVGenAPILibAR4.GenTexttableMappingDirection.GenTexttableMappingDirection_BiDirectional) || !invert)
+                        // Value pairs are swapped whenever the mapping is inverted, so the key is
+                        // always the value of the port that DataTypeFirstRef describes.
+                        if (!invert)
                         {
                             item = new TextTableValuePair(nativeItem.FirstValue, nativeItem.SecondValue);
                             key = nativeItem.FirstValue;

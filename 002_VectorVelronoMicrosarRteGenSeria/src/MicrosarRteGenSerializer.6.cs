@@ -53,7 +53,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
 
                 switch (atomicVariableAccessType)
                 {
-                    case GenAtomicVariableAccessType.GenAtomicVariableAccess8BitType: { MaxAtomicMemoryAccess = 2; break; }
+                    case GenAtomicVariableAccessType.GenAtomicVariableAccess8BitType: { MaxAtomicMemoryAccess = 1; break; }
                     case GenAtomicVariableAccessType.GenAtomicVariableAccessPlatformType: { MaxAtomicMemoryAccess = 4; break; }
                     default: { MaxAtomicMemoryAccess = 1; break; }
                 }

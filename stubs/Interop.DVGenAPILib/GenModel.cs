@@ -15,7 +15,7 @@ namespace Interop.DVGenAPILib
     /// Each JSON object lists its interfaces in "$types" ("IGenSignalPort", "AR4.IGenSignalPort",
     /// ...); every object is an IGenItem of both models. A property or a parameterless method reads
     /// the field of its own name ("get_" dropped); a missing field gives null, 0, false or an empty
-    /// item set, an enum is read from its name and a JSON array is an item set. A method with
+    /// item set, an enum is read from its name or number and a JSON array is an item set. A method with
     /// parameters then selects inside its field by each argument in turn: an int is a 1-based index
     /// into an array, a model object its "$id", any other value its name. "$ref" names an "$id".
     /// ReportErrorText writes the text to standard error.

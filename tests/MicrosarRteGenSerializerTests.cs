@@ -96,11 +96,14 @@ namespace VectorVelrono.Tests
             Assert.Equal("InitEvent_WiperCtrl", (string)json.SelectToken("Components[0].ComponentType.Runnables[0].TriggerList[0].RTEEventList[0]"));
         }
 
-        [Fact]
-        public void ReportedErrorLeavesNoFileAndThrows()
+        /// <summary>
+        /// Serializes a model that must fail: asserts SerializerException and that no file is
+        /// left, and returns what was reported.
+        /// </summary>
+        private static string ReportedErrors(string modelText)
         {
             string model = Path.GetTempFileName();
-            File.WriteAllText(model, File.ReadAllText("Models/ar4-ecu.json").Replace("\"Value\": \"25\"", "\"Value\": \"warm\""));
+            File.WriteAllText(model, modelText);
             string output = model + ".json";
             var errors = new StringWriter();
             TextWriter standardError = Console.Error;
@@ -111,8 +114,26 @@ namespace VectorVelrono.Tests
             Console.SetError(standardError);
             File.Delete(model);
             Assert.False(File.Exists(output));
-            Assert.StartsWith("[Internal Error] RTE - Invalid value in CompuMethod.\nThe value 'warm' is not a number.", errors.ToString());
-            Assert.Contains("[Internal Error] RTE - Invalid init value.", errors.ToString());
+            return errors.ToString();
+        }
+
+        [Fact]
+        public void ReportedErrorLeavesNoFileAndThrows()
+        {
+            string errors = ReportedErrors(File.ReadAllText("Models/ar4-ecu.json").Replace("\"Value\": \"25\"", "\"Value\": \"warm\""));
+
+            Assert.StartsWith("[Internal Error] RTE - Invalid value in CompuMethod.\nThe value 'warm' is not a number.", errors);
+            Assert.Contains("[Internal Error] RTE - Invalid init value.", errors);
+        }
+
+        [Theory]
+        [InlineData("Models/text-table-mapping.json", "IGenDataTypeNumericImpl4", "AR4.IGenDataTypeReference4", "Primitive", "IntRef", "Missing data reference.\nReference DataType uint16")]
+        [InlineData("Models/string-constant.json", "ENCODING", "GEN_BASE_TYPE_ENCODING_UTF8", "\\u20ac", "\\u20ac\\u20ac", "Invalid init value.\nThe init value C_Label of string data type Text_T needs 6 bytes")]
+        public void ModellingErrorIsReportedAndThrows(string source, string from1, string to1, string from2, string to2, string error)
+        {
+            string errors = ReportedErrors(File.ReadAllText(source).Replace(from1, to1).Replace(from2, to2));
+
+            Assert.Contains("[Internal Error] RTE - " + error, errors);
         }
 
         [Theory]
@@ -166,6 +187,13 @@ namespace VectorVelrono.Tests
             Assert.Equal("11", Limit("10", false));
             Assert.Equal("-1", Limit("0", true));
             Assert.Equal("-4", Limit("-5", false));
+        }
+
+        [Fact]
+        public void OpenPhysicalLimitMovesOneInternalStep()
+        {
+            Assert.Equal("99", Conversion<GenCompuScaleDirection>.getLimit(null, "10", false, false, false, true, true, null, true, 0.1, 0, true));
+            Assert.Equal("-99", Conversion<GenCompuScaleDirection>.getLimit(null, "10", false, false, true, true, true, null, true, -0.1, 0, true));
         }
 
         [Fact]

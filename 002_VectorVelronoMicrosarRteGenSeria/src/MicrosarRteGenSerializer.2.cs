@@ -375,14 +375,18 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                 // output is complete even after the error.
                                 bytes = Encoding.ASCII.GetBytes(c.Value);
                             }
+                            if (bytes.Length > at.ElementCount)
+                            {
+                                context.reportError("Invalid init value.\nThe init value " + c.ShortName + " of string data type " + contextApplicationDataType.DataTypeName + " needs " + bytes.Length + " bytes, but " + at.DataTypeName + " holds " + at.ElementCount + ".\n");
+                                return;
+                            }
                             ElementList = new ConstantElement[2];
                             // The length element counts bytes, not characters. Example: two
                             // characters at two bytes each give a length of 4.
                             ElementList[0] = new ConstantElement(bytes.Length.ToString());
                             ElementList[1] = new ConstantElement(null);
                             // The byte array is padded with "0" up to the array's capacity. A
-                            // string longer than the capacity overruns the element list and
-                            // throws.
+                            // string longer than the capacity is reported above.
                             ElementList[1].ElementList = new ConstantElement[at.ElementCount];
                             int i = 0;
                             for (; i < bytes.Length; i++)

@@ -197,10 +197,10 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                 UseInvalidValue = true;
                             }
 
-                            // Only null-terminated strings record a size semantic, and they are
+                            // Only variable-size strings record a size semantic, and they are
                             // paired with the leading-size profile. Other strings leave both at
                             // their defaults.
-                            if (stringDataType.SizeSemantic == GenSizeSemantic.GenSS_NullTerminated)
+                            if (stringDataType.SizeSemantic == GenSizeSemantic.GEN_SIZE_SEMANTIC_DYNAMIC)
                             {
                                 SizeSemantic = stringDataType.SizeSemantic.GetHashCode();
                                 DynamicArraySizeProfile = GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode();

@@ -140,12 +140,14 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             // we need two data types:
                             // first the data type this reference is pointing to 
                             Interop.DVGenAPILibAR4.IGenDataTypeReference4 dtr = (DataType as Interop.DVGenAPILibAR4.IGenDataTypeReference4);
-                            // A dangling reference is reported but not stopped, so the next line
-                            // still passes a null data type on to createDataType.
+                            // A dangling reference is reported and gets a plain DataType, as an
+                            // unsupported category does, so nothing follows the null target.
                             if (dtr.DataType == null)
                             {
                                 context.reportError("Missing data reference.\n" + "Reference DataType "
                                     + DataTypeName + " does not point to another data type\n");
+                                dataType = new DataType(DataType, DataTypeName);
+                                break;
                             }
                             DataType referencedDataType = createDataType(context, ct, componentType
                                 , (dtr.DataType as Interop.DVGenAPILib.IGenDataType));

@@ -134,7 +134,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     // The output folder may not exist yet. GetDirectoryName needs a path with a
                     // directory part.
                     Directory.CreateDirectory(Path.GetDirectoryName(outputfile));
-                    StreamWriter sw = new StreamWriter(outputfile);
+                    using StreamWriter sw = new StreamWriter(outputfile);
                     JsonTextWriter writer = new JsonTextWriter(sw);
                     writer.Formatting = Formatting.Indented; //for easier reading
                     serializer.Serialize(writer, sysInfo);

@@ -713,7 +713,7 @@ namespace Interop.DVGenAPILib
 
     public enum GenCompuScaleDirection { direction_internal_to_physical, direction_physical_to_internal }
 
-    public enum GenSizeSemantic { GEN_SIZE_SEMANTIC_STATIC, GEN_SIZE_SEMANTIC_DYNAMIC, GenSS_NullTerminated }
+    public enum GenSizeSemantic { GEN_SIZE_SEMANTIC_STATIC, GEN_SIZE_SEMANTIC_DYNAMIC }
 
     public enum GenConnectivity { GenConnectivity_none, GenConnectivity_Unconnected, GenConnectivity_Unidirectional, GenConnectivity_BiDirectional }
 

@@ -231,6 +231,13 @@ namespace Vector.Velrono.Source.Utilities
             }
             else if (!string.IsNullOrEmpty(limit))
             {
+                // A physical limit is converted first, so that an open one moves one internal
+                // step; a negative factor has turned it into the other bound then.
+                if (isPhysicalLimit)
+                {
+                    limit = ConvertToInternal(error, limit, EnumerationRangeList, UseScaling, Factor, Offset, convertToInteger);
+                    isUpperLimit = isUpperLimit != (Factor < 0);
+                }
                 if (!isClosedLimit)
                 {
                     uint uintLimit;
@@ -263,10 +270,6 @@ namespace Vector.Velrono.Source.Utilities
                         }
                         limit = intLimit.ToString();
                     }
-                }
-                if (isPhysicalLimit)
-                {
-                    limit = ConvertToInternal(error, limit, EnumerationRangeList, UseScaling, Factor, Offset, convertToInteger);
                 }
             }
             if (string.IsNullOrEmpty(limit))

@@ -81,14 +81,14 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 Description = DataType.Description;
                 // The characteristic is stored as its integer value so it can be compared with the
                 // constants below and serialized as a number.
-                DataTypeClass = ((GenDataTypeCharacteristic) DataType.DataTypeCharacteristic).GetHashCode();
+                DataTypeClass = DataType.DataTypeCharacteristic.GetHashCode();
 
                 // Invalid values only apply to scalar-like types. Records, arrays, unions and
                 // references leave InvalidValue null and UseInvalidValue false.
-                if ((DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicStruct).GetHashCode()) &&
-                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicArray).GetHashCode()) &&
+                if ((DataTypeClass != GenDataTypeCharacteristic.GenDataTypeCharacteristicStruct.GetHashCode()) &&
+                    (DataTypeClass != GenDataTypeCharacteristic.GenDataTypeCharacteristicArray.GetHashCode()) &&
                     (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeAR4Characteristic.DTC_UNION).GetHashCode()) &&
-                    (DataTypeClass != ((GenDataTypeCharacteristic) GenDataTypeCharacteristic.GenDataTypeCharacteristicReference).GetHashCode()))
+                    (DataTypeClass != GenDataTypeCharacteristic.GenDataTypeCharacteristicReference.GetHashCode()))
                 {
                     UseInvalidValue = DataType.UseInvalidValue;
                     InvalidValue = DataType.InvalidValue;

@@ -22,7 +22,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
             {
                 // ApplicationDataType
                 DataTypeName = DataType.ShortName;
-                DataTypeClass = ((GenDataTypeCharacteristic) DataType.DataTypeCharacteristic).GetHashCode();
+                DataTypeClass = DataType.DataTypeCharacteristic.GetHashCode();
                 BaseTypeEncoding = ((IGenDataTypeAR4)DataType).BaseTypeEncoding.GetHashCode();
 
                 // Scaling is considered only for an algebraic compu method. SetScalingInformation

@@ -83,7 +83,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 {
                     // The enum is stored as its int value; GetHashCode on an int returns the value
                     // itself.
-                    this.SizeSemantic = ((int)(arrayDT.SizeSemantic)).GetHashCode();
+                    this.SizeSemantic = arrayDT.SizeSemantic.GetHashCode();
                 }
             }
         }
@@ -163,11 +163,11 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     // size indicator as the first record element; on mismatch the error is
                     // reported and evaluation jumps past all dimension resolution, leaving
                     // dimensions at 0 and baseType null.
-                    if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Flexible).GetHashCode()) ||
-                        profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear).GetHashCode()) ||
-                        profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular).GetHashCode()))
+                    if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Flexible.GetHashCode() ||
+                        profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode() ||
+                        profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular.GetHashCode())
                     {
-                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode())
+                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive.GetHashCode())
                         {
                             context.reportError("Non-compliant implementation data type.\nNon-Rectangular DynamicArraySizeProfile configured for record datatype "
                                 + this.DataTypeName + " that does not have an integer size indicator as first element\n");
@@ -179,10 +179,10 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     // indicators, one indicator per dimension; the cast to ArrayDataType below is
                     // only reached once the class check has passed, because of short-circuit
                     // evaluation.
-                    if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear)).GetHashCode())
+                    if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear.GetHashCode())
                     {
-                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicArray)).GetHashCode() ||
-                            ((ArrayDataType)this.RecordElementList[0].DataTypeRef).ArrayBaseDataTypeRef.DataTypeClass != ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode())
+                        if (this.RecordElementList[0].DataTypeRef.DataTypeClass != Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicArray.GetHashCode() ||
+                            ((ArrayDataType)this.RecordElementList[0].DataTypeRef).ArrayBaseDataTypeRef.DataTypeClass != Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive.GetHashCode())
                         {
                             context.reportError("Non-compliant implementation data type.\nRectangular DynamicArraySizeProfile configured for record datatype "
                                 + this.DataTypeName + " that does not use an array of integer size indicators as first element\n");
@@ -198,21 +198,21 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         context.reportError("Non-compliant implementation data type.\nDynamicArraySize configured for record datatype "
                             + this.DataTypeName + " that does not use an array as second element\n");
                     }
-                    else if (profile != ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear)).GetHashCode() &&
-                        profile !=((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular)).GetHashCode() &&
+                    else if (profile != Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode() &&
+                        profile !=Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular.GetHashCode() &&
                         !( ((ArrayDataType)this.RecordElementList[1].DataTypeRef).ArrayBaseDataTypeRef is ArrayDataType))
                     {
                         context.reportError("Non-compliant implementation data type.\nNon-Linear and Not Fully Flexible DnamicArraySize configured for record datatype "
                             + this.DataTypeName + " that does not use a multidimensional array as second element\n");
                     }
                     else
-                        if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear)).GetHashCode())
+                        if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CLinear.GetHashCode())
                         {
                             dimensions = 1;
                             baseType = ((ArrayDataType)this.RecordElementList[1].DataTypeRef).ArrayBaseDataTypeRef;
                         }
                         else
-                            if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear)).GetHashCode())
+                            if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_CNonLinear.GetHashCode())
                             {
                                 // CNonLinear takes its dimension count from the number of size
                                 // indicators, e.g. a first element uint16[3] gives 3 dimensions;
@@ -229,7 +229,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                 }
                             }
                             else
-                                if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Flexible)).GetHashCode())
+                                if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Flexible.GetHashCode())
                                 {
                                     ArrayDataType ad = ((ArrayDataType)this.RecordElementList[1].DataTypeRef);
                                     // Flexible counts every nested array level until a non-array
@@ -244,7 +244,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                     }
                                 }
                                 else
-                                    if (profile == ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular)).GetHashCode())
+                                    if (profile == Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Rectangular.GetHashCode())
                                     {
                                         // Rectangular nests whole records: each level is a
                                         // two-element record with a builtin size and an array, and
@@ -252,7 +252,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                                         // nested records give 2 dimensions.
                                         RecordDataType rd = this;
                                         while (dimensions != maxdim && rd != null && rd.ElementCount == 2 &&
-                                                rd.RecordElementList[0].DataTypeRef.DataTypeClass == ((int)(Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive)).GetHashCode()
+                                                rd.RecordElementList[0].DataTypeRef.DataTypeClass == Interop.DVGenAPILib.GenDataTypeCharacteristic.GenDataTypeCharacteristicPrimitive.GetHashCode()
                                             && rd.RecordElementList[1].DataTypeRef is ArrayDataType
                                             )
                                         {
@@ -288,7 +288,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     context.reportError("Non-compliant implementation data type.\nDynamicArraySize configured for record datatype "
                         + this.DataTypeName + " but base type could not be resolved\n");
                 }
-                return new DynamicArraySizeInfo(profile.GetHashCode(), dimensions, baseType);
+                return new DynamicArraySizeInfo(profile, dimensions, baseType);
             }
 
 
@@ -323,7 +323,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     this.DynamicArraySizeProfile = ((Interop.DVGenAPILibAR4.IGenDataTypeRecord)recordDT).DynamicArraySizeProfile.GetHashCode();
                 }
                 
-                if (this.DynamicArraySizeProfile != ((int)(Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Off)).GetHashCode() )
+                if (this.DynamicArraySizeProfile != Interop.DVGenAPILibAR4.GenDynArraySizeProfile.GenDynArraySizeProfile_Off.GetHashCode() )
                 {
                     // Called here only to report modelling errors; the returned info is discarded
                     // and no maxdim is passed, so no mapping dimension check happens at this
@@ -402,11 +402,11 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         BaseTypeData = "void *";
                     }
 
-                    if (referenceDT.ImplPolicy.GetHashCode() == ((int)(Interop.DVGenAPILib.GenImplPolicy.GenImplPolicy_Const)).GetHashCode())
+                    if (referenceDT.ImplPolicy.GetHashCode() == Interop.DVGenAPILib.GenImplPolicy.GenImplPolicy_Const.GetHashCode())
                     {
                         constPointer = " const";
                     }
-                    if (referenceDT.TargetPolicy.GetHashCode() == ((int)(Interop.DVGenAPILib.GenImplPolicy.GenImplPolicy_Const)).GetHashCode())
+                    if (referenceDT.TargetPolicy.GetHashCode() == Interop.DVGenAPILib.GenImplPolicy.GenImplPolicy_Const.GetHashCode())
                     {
                         constTarget = "const ";
                     }
@@ -597,7 +597,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 if (!MicrosarRteGenSerializer.IsAr3)
                 {
                     this.OnTransitionValue = ModeGroup.OnTransitionValue;
-                    this.OrderCategory = ((int)(ModeGroup.Category)).GetHashCode();
+                    this.OrderCategory = ModeGroup.Category.GetHashCode();
                 }
                 this.ModeTable = new SortedDictionary<string, ModeDeclaration>();
                 foreach (Interop.DVGenAPILib.IGenModeDeclaration mo in ModeGroup.ModeDeclarations)
@@ -732,7 +732,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
             {
                 this.TaskName = Task.ShortName;
                 this.MappedRunnableCount = Task.GetMappedRunnableCount();
-                this.TaskType = ((int)(Task.TaskType)).GetHashCode();
+                this.TaskType = Task.TaskType.GetHashCode();
                 this.DataLayerLinkList = MicrosarRteGenSerializer.OLEObjectMapper.createLink((Interop.DVGenAPILib.IGenItem)Task);
                 // A Core generic attribute on the task overrides the core id of the shared OS
                 // application object, so it affects every task mapped to that application;
@@ -759,7 +759,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 {
                     this.Preemptive = false;
                 }
-                this.UserTaskType = ((int)(Task.RTETaskType)).GetHashCode();
+                this.UserTaskType = Task.RTETaskType.GetHashCode();
                 this.UserActivation = Task.Activation;
             }
             public static Task createTask(SerializationContext context,Interop.DVGenAPILib.IGenTask Task)

@@ -384,8 +384,6 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 Interop.DVGenAPILib.IGenDataReference4 referenceDT = (Interop.DVGenAPILib.IGenDataReference4)dt;
                 if (referenceDT != null)
                 {
-                    Interop.DVGenAPILib.IGenDataType targetData = referenceDT.DataType;
-
                     // A void reference has no target type to resolve, so TargetDataTypeRef stays
                     // null and no data qualifier is added.
                     if (!referenceDT.IsVoidRef)

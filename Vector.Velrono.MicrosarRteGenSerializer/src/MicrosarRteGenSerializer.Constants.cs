@@ -96,9 +96,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                             // key is seen, so ids within a type are dense and stable for the run.
                             if (context.constantidcounters.ContainsKey(contextDataType.DataTypeName))
                             {
-                                Dictionary<string, int> dictionary;
-                                string key2;
-                                (dictionary = context.constantidcounters)[key2 = contextDataType.DataTypeName] = dictionary[key2] + 1;
+                                context.constantidcounters[contextDataType.DataTypeName]++;
                             }
                             else
                             {

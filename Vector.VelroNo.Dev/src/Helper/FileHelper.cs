@@ -46,8 +46,7 @@ namespace Vector.VelroNo.Dev.Helper
                 tempDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             } while (Directory.Exists(tempDirectory));
             
-            var directoryInfo = Directory.CreateDirectory(tempDirectory);
-            return directoryInfo;
+            return Directory.CreateDirectory(tempDirectory);
         }
 
         internal interface ITempFile : IDisposable

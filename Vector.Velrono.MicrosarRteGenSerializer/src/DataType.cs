@@ -256,34 +256,34 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     {
                         // Type references and data references are both unwrapped to their target
                         // before arrays, records and unions are checked.
-                        IGenDataTypeReference4 IGenDataTypeReference = DataType as IGenDataTypeReference4;
-                        IGenDataTypeRecord IGenRecordDataType = DataType as IGenDataTypeRecord;
-                        IGenDataTypeAR4Union IGenUnionDataType = DataType as IGenDataTypeAR4Union;
-                        IGenDataTypeArray IGenArrayDataType = DataType as IGenDataTypeArray;
+                        IGenDataTypeReference4 typeReference = DataType as IGenDataTypeReference4;
+                        IGenDataTypeRecord recordType = DataType as IGenDataTypeRecord;
+                        IGenDataTypeAR4Union unionType = DataType as IGenDataTypeAR4Union;
+                        IGenDataTypeArray arrayType = DataType as IGenDataTypeArray;
                         IGenDataReference4 reference = DataType as IGenDataReference4;
 
-                        if (IGenDataTypeReference != null)
+                        if (typeReference != null)
                         {
-                            CollectAdditionalEnumLiterals(context, ComponentTypeName, IGenDataTypeReference.DataType);
+                            CollectAdditionalEnumLiterals(context, ComponentTypeName, typeReference.DataType);
                         }
                         else if (reference != null)
                         {
                             CollectAdditionalEnumLiterals(context, ComponentTypeName, reference.DataType);
                         }
-                        else if (IGenArrayDataType != null)
+                        else if (arrayType != null)
                         {
-                            CollectAdditionalEnumLiterals(context, ComponentTypeName, IGenArrayDataType.DataType);
+                            CollectAdditionalEnumLiterals(context, ComponentTypeName, arrayType.DataType);
                         }
-                        else if (IGenRecordDataType != null)
+                        else if (recordType != null)
                         {
-                            foreach (IGenRecordElement element in IGenRecordDataType.RecordElements)
+                            foreach (IGenRecordElement element in recordType.RecordElements)
                             {
                                 CollectAdditionalEnumLiterals(context, ComponentTypeName, element.DataType);
                             }
                         }
-                        else if (IGenUnionDataType != null)
+                        else if (unionType != null)
                         {
-                            foreach (IGenUnionElement element in IGenUnionDataType.UnionElements)
+                            foreach (IGenUnionElement element in unionType.UnionElements)
                             {
                                 CollectAdditionalEnumLiterals(context, ComponentTypeName, (IGenDataType)element.DataType);
                             }

@@ -193,8 +193,8 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
 					string accessName = component.ComponentInstanceName + "::" + modeAccess.PortPrototype.ShortName + "::" + modeAccess.ModeDeclarationGroupPrototype.ShortName;
 					if (!IsAr3)
 					{
-						AR4.IGenModeAccessPoint ModeAccess3 = modeAccess as AR4.IGenModeAccessPoint;
-						if (ModeAccess3.AccessRole.Equals(AR4.GenModeAccessRole.GenModeAccessRoleSent))
+						AR4.IGenModeAccessPoint modeAccessAR4 = modeAccess as AR4.IGenModeAccessPoint;
+						if (modeAccessAR4.AccessRole.Equals(AR4.GenModeAccessRole.GenModeAccessRoleSent))
 						{
 							isReceived = false;
 							accessName += "::ReadSentMode";

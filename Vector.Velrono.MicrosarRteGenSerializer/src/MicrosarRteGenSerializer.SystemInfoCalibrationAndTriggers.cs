@@ -445,9 +445,9 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 {
                     // This cast assumes the port prototype implements IGenVariantInfo. Variants
                     // are listed only for non-AR3 designs and only when the port is not invariant.
-                    IGenVariantInfo IgvInfo = CalibrationPort.PortPrototype as IGenVariantInfo;
-                    if (!IgvInfo.IsInvariant())
-                        this.PredefinedVariants = GetVariantList(context, IgvInfo);
+                    IGenVariantInfo variantInfo = CalibrationPort.PortPrototype as IGenVariantInfo;
+                    if (!variantInfo.IsInvariant())
+                        this.PredefinedVariants = GetVariantList(context, variantInfo);
                 }
 
                 // Only input ports look up a sender port and an init value. For output ports

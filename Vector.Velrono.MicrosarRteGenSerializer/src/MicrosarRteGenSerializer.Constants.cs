@@ -125,10 +125,10 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 // The cache key includes the implementation type, so one model constant is cached
                 // once per type it is used with. A cache hit returns the earlier instance and
                 // discards any freshly built local constant.
-                string key3 = contextDataType.DataTypeName + "::" + key;
-                if (context.constants.ContainsKey(key3))
+                string cacheKey = contextDataType.DataTypeName + "::" + key;
+                if (context.constants.ContainsKey(cacheKey))
                 {
-                    context.constants.TryGetValue(key3, out result);
+                    context.constants.TryGetValue(cacheKey, out result);
                 }
                 else
                 {
@@ -141,7 +141,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         result = new Constant(context, c, contextDataType, contextApplicationDataType);
                         result.ConstantName = key;
                     }
-                    context.constants[key3] = result;
+                    context.constants[cacheKey] = result;
                 }
                 return result;
             }

@@ -507,12 +507,12 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 for( Int32 i = 1; i <= dts.Count; i++ )
                 {
                     AR4.IGenCOMSignal sig = dts[i] as AR4.IGenCOMSignal;
-                    var str = sig.ShortName;
+                    var signalName = sig.ShortName;
                     // Table keys are "<name>::<variant>", so the SortedDictionary iterates them in
                     // ordinal-free string order of that combined key.
-                    var str1 = str + "::" + variant;
-                    var t = new ComGroupSignal( sig, str, variant );
-                    ComGroupSignalTable[str1] = t;
+                    var tableKey = signalName + "::" + variant;
+                    var groupSignal = new ComGroupSignal( sig, signalName, variant );
+                    ComGroupSignalTable[tableKey] = groupSignal;
                 }
             }
 
@@ -532,12 +532,12 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                     }
                     else
                     {
-                        var str = SignalPort.GetCOMSignalName( index );
+                        var signalName = SignalPort.GetCOMSignalName( index );
                         // These keys end in "::" with no variant, unlike keys built from model
                         // group signals, so the two kinds never overwrite each other.
-                        var str1 = str + "::";
-                        var t = new ComGroupSignal( SignalPort.GetCOMSignalName( index ) );
-                        group.ComGroupSignalTable[str1] = t;
+                        var tableKey = signalName + "::";
+                        var groupSignal = new ComGroupSignal( SignalPort.GetCOMSignalName( index ) );
+                        group.ComGroupSignalTable[tableKey] = groupSignal;
                     }
                 }
                 var items = SignalPort.GetComposSignalPorts();

@@ -35,19 +35,19 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                 SerializerVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 GenerationParameters = new GenerationParameters(serviceAPI);
 
-                var le = serviceAPI.GenObjectAPI.StartGenItem;
-                DataLayerLinkList = OLEObjectMapper.createLink(le);
+                var startItem = serviceAPI.GenObjectAPI.StartGenItem;
+                DataLayerLinkList = OLEObjectMapper.createLink(startItem);
                 // Enum values are stored as their hash code, which for an enum is its underlying
                 // integer. The same pattern is used for all the enum fields in this file.
-                Type = le.Type.GetHashCode();
+                Type = startItem.Type.GetHashCode();
 
                 // Only an ECU project takes this branch. Every other start item is cast to
                 // IGenComponentType below, and the cast yields null if it is not one.
-                if (le.Type == GenType.GenType_ECUProject)
+                if (startItem.Type == GenType.GenType_ECUProject)
                 {
                     var theECU = serviceAPI.GenObjectAPI.StartGenItem as IGenECUProject;
                     // If no ECU is attached, the start item's own short name is used instead.
-                    ECUName = (theECU.ECU != null) ? theECU.ECU.ShortName : le.ShortName;
+                    ECUName = (theECU.ECU != null) ? theECU.ECU.ShortName : startItem.ShortName;
                     if (IsAr3)
                     {
                         EnableVFBTracing = theECU.EnableVFBTracing;

@@ -536,7 +536,7 @@ namespace Vector.Velrono.MicrosarRteGenSerializer
                         // These keys end in "::" with no variant, unlike keys built from model
                         // group signals, so the two kinds never overwrite each other.
                         var tableKey = signalName + "::";
-                        var groupSignal = new ComGroupSignal( SignalPort.GetCOMSignalName( index ) );
+                        var groupSignal = new ComGroupSignal( signalName );
                         group.ComGroupSignalTable[tableKey] = groupSignal;
                     }
                 }
